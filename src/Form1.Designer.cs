@@ -715,7 +715,7 @@ namespace Firmware_Update_Tool
         private void UnPack_BTN_Click(object sender, EventArgs e)
         {
             string FilePath = "Data.bin";
-            string UnZipPath = @"c:\fwtemp";
+            string UnZipPath = @"C:\fwtemp";
 
             //UnPackage
             using (ZipFile zip = ZipFile.Read(FilePath))
