@@ -436,7 +436,7 @@ namespace Firmware_Update_Tool
             InitializeComponent();
             GetEthInterface();
             AutoDropDownWidthComboBox();
-            FilePath_TB.Text = Application.StartupPath + @"\firmware.fw";
+            FilePath_TB.Text = UpdateFileName = Application.StartupPath + @"\firmware.fw";
             backgroundWorker1.RunWorkerAsync();	//Enable background worker thread
         }
 
@@ -509,7 +509,7 @@ namespace Firmware_Update_Tool
             }
             EthInterface_CB.DropDownWidth = EthInterface_CB.Width;
             if (EthInterface_CB.DropDownWidth < maxWidth) EthInterface_CB.DropDownWidth = maxWidth;
-            EthInterface_CB.SelectedIndex = 0;
+            if (EthInterface_CB.Items.Count > 0) EthInterface_CB.SelectedIndex = 0;
         }
 
         private void EthInterface_CB_SelectedIndexChanged(object sender, EventArgs e)
@@ -542,7 +542,7 @@ namespace Firmware_Update_Tool
 
             if (IP1_TB.Text != "")
             {
-                if (int.Parse(IP1_TB.Text) < datamin || int.Parse(IP1_TB.Text) > datamax)
+                if (!int.TryParse(IP1_TB.Text, out int value) || value < datamin || value > datamax)
                 {
                     IP1_TB.Text = datamin.ToString();
                     MessageBox.Show("Range: " + datamin.ToString() + "~" + datamax.ToString());
@@ -571,7 +571,7 @@ namespace Firmware_Update_Tool
 
             if (IP2_TB.Text != "")
             {
-                if (int.Parse(IP2_TB.Text) < datamin || int.Parse(IP2_TB.Text) > datamax)
+                if (!int.TryParse(IP2_TB.Text, out int value) || value < datamin || value > datamax)
                 {
                     IP2_TB.Text = datamin.ToString();
                     MessageBox.Show("Range: " + datamin.ToString() + "~" + datamax.ToString());
@@ -600,7 +600,7 @@ namespace Firmware_Update_Tool
 
             if (IP3_TB.Text != "")
             {
-                if (int.Parse(IP3_TB.Text) < datamin || int.Parse(IP3_TB.Text) > datamax)
+                if (!int.TryParse(IP3_TB.Text, out int value) || value < datamin || value > datamax)
                 {
                     IP3_TB.Text = datamin.ToString();
                     MessageBox.Show("Range: " + datamin.ToString() + "~" + datamax.ToString());
@@ -626,12 +626,13 @@ namespace Firmware_Update_Tool
         {
             int datamin = 0;
             int datamax = 255;
+            TextBox box = (TextBox)sender;
 
-            if (IP4_TB.Text != "")
+            if (box.Text != "")
             {
-                if (int.Parse(IP4_TB.Text) < datamin || int.Parse(IP4_TB.Text) > datamax)
+                if (!int.TryParse(box.Text, out int value) || value < datamin || value > datamax)
                 {
-                    IP4_TB.Text = datamin.ToString();
+                    box.Text = datamin.ToString();
                     MessageBox.Show("Range: " + datamin.ToString() + "~" + datamax.ToString());
                 }
             }
@@ -762,12 +763,14 @@ namespace Firmware_Update_Tool
                     {
                         ErrorHandle();
                         MessageBox.Show("網卡啟用失敗1!!", "Firmware Update", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
                     }
                 }
                 else
                 {
                     ErrorHandle();
                     MessageBox.Show("網卡啟用失敗2!!", "Firmware Update", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
                 }
                 Thread.Sleep(5000);
             }
@@ -778,7 +781,8 @@ namespace Firmware_Update_Tool
             {
                 ErrorHandle();
                 MessageBox.Show("新增IP至ARP table失敗!!", "Firmware Update", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                byte tempptr = (byte)(Convert.ToByte(IP4_TB.Text) + 1);
+                byte.TryParse(IP4_TB.Text, out byte tempptr);
+                tempptr++;
                 IP4_TB.Text = tempptr.ToString();
                 return;
             }
@@ -846,7 +850,7 @@ namespace Firmware_Update_Tool
             // Call Izari
             Process p = new Process();
             p.StartInfo.FileName = @"C:\fwtemp\irazl.exe";
-            p.StartInfo.Arguments = type + " " + filename;		//Arguemtn
+            p.StartInfo.Arguments = type + " \"" + filename + "\"";		//Arguemtn
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardInput = true;
             p.StartInfo.RedirectStandardOutput = true;
@@ -1114,12 +1118,12 @@ namespace Firmware_Update_Tool
 							if (errcnt < maxerrcnt)
 							{
                                 Del_ARPTable();
-								g_ip4 = (byte)(Convert.ToByte(IP4_TB.Text) + 1);
+								g_ip4 = (byte)(Convert.ToByte(destip.Substring(destip.LastIndexOf('.') + 1)) + 1);
 								if (g_ip4 == g_EthCardip4)
 								{
 									g_ip4++;
 								}
-                                destip = IP1_TB.Text + "." + IP2_TB.Text + "." + IP3_TB.Text + "." + g_ip4;
+                                destip = destip.Substring(0, destip.LastIndexOf('.') + 1) + g_ip4;
 								Add_IP_ToARPTable(1);
 								Threadrun = true;
                                 errcnt++;
@@ -1139,6 +1143,8 @@ namespace Firmware_Update_Tool
 				}
 				catch (Exception)
 				{
+					globalRespStr = "更新失敗";
+					UpdateStep = -1;
 					break;
 				}
 			}

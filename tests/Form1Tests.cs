@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -129,6 +130,9 @@ public class Form1Tests : IDisposable
                 }
                 Assert.Equal(new[] { "Range: 0~255" }, WithDialogs(() => box.Text = "300"));
                 Assert.Equal("0", box.Text);
+                // pasted text gets past the key filter
+                Assert.Equal(new[] { "Range: 0~255" }, WithDialogs(() => box.Text = "1a"));
+                Assert.Equal("0", box.Text);
             }
         }
     }
@@ -196,6 +200,27 @@ public class Form1Tests : IDisposable
             Assert.Equal(new[] { "檔案不存在!!" }, WithDialogs(() => Click(form, "Update_BTN")));
             Assert.True(new[] { "IP1_TB", "IP2_TB", "IP3_TB", "IP4_TB", "Browser_BTN", "Update_BTN", "EthInterface_CB" }
                 .All(name => Field<Control>(form, name).Enabled));
+        }
+    }
+
+    [Fact]
+    public void Update_TakesTheFirmwareShownAtStart()
+    {
+        using (Form1 form = new Form1())
+        {
+            string firmware = Field<TextBox>(form, "FilePath_TB").Text;
+            File.WriteAllText(firmware, "");
+            try
+            {
+                Exception stop = null;
+                Assert.Empty(WithDialogs(() => stop = Record.Exception(() => Click(form, "Update_BTN"))));
+                // it goes on to the ARP entry (netsh on Vista to 8), which Mono cannot start
+                Assert.IsType<Win32Exception>(stop.InnerException);
+            }
+            finally
+            {
+                File.Delete(firmware);
+            }
         }
     }
 

@@ -14,8 +14,7 @@ namespace irazl
         {
             try
             {
-                // The tool does not quote the file name, so a name holding spaces comes in parts
-                string filename = string.Join(" ", args, 1, args.Length - 1);
+                string filename = args[1];
                 if (args[0] == "1")
                 {
                     using (FileStream input = File.OpenRead(filename))
