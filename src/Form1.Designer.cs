@@ -474,7 +474,7 @@ namespace Firmware_Update_Tool
             {
                 byte[] mac = item.GetPhysicalAddress().GetAddressBytes();
 
-                string name = item.Description.ToString();
+                string name = item.Description;
 
                 foreach (IPAddressInformation ip in item.GetIPProperties().UnicastAddresses)	//IP indices
                 {
